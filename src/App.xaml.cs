@@ -1,0 +1,13 @@
+using System.Windows;
+
+using Azotus.Database;
+
+namespace CanopyRestore
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App : Application
+    {
+    }
+}

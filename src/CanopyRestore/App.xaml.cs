@@ -1,7 +1,5 @@
 using System.Windows;
 
-using Azotus.Database;
-
 namespace CanopyRestore
 {
     /// <summary>

@@ -210,7 +210,10 @@ namespace CanopyRestore
                 cFile = lbxBkpFldrs.SelectedItem.ToString();
                 bFlag = (@"\" != cFile.Substring(0, 1));
                 if (cFile.Substring(0, 1) == @"\")
-                    cFile = cFile.Substring(1);
+                {
+                    cFile = lstFldrs[cIndex].PathFldr;
+                    p = cFile.Substring(cFile.IndexOf("\\[") + 1);
+                }
 
             }
             else

@@ -76,6 +76,7 @@ namespace CanopyRestore
 };
         public static Dictionary<ExpiryPeriod, string> ExpiryTimes = new Dictionary<ExpiryPeriod, string>()
         {
+            { ExpiryPeriod.All,     ""     },
             { ExpiryPeriod.Week2,  "D7"   },
             { ExpiryPeriod.Month,   "M1"   },
             { ExpiryPeriod.Quarter, "M3"   },

@@ -21,6 +21,7 @@ namespace CanopyRestore
         const string fileSettings = "Canopy";
         CanopyData cnpy;
         List<RestoreFrom> lstFldrs;
+        string rootFldr;
 
         public MainWindow()
         {
@@ -106,7 +107,9 @@ namespace CanopyRestore
 
         private void btnUp_Click(object sender, RoutedEventArgs e)
         {
-            var scanFldr = new RestoreFrom(lstFldrs[0].RootFldr, System.IO.Path.GetDirectoryName(lblPath.Content.ToString()));
+            if (lblPath.Content.ToString() == "")
+                return;
+            var scanFldr = new RestoreFrom(rootFldr, System.IO.Path.GetDirectoryName(lblPath.Content.ToString()).TrimEnd('\\'));
             lbxBkpFldrs_Fill(scanFldr);
 
         }
@@ -125,22 +128,27 @@ namespace CanopyRestore
         private void InitFldrList()
         {
             lstFldrs.Clear();
+            lbxBkpFldrs.Items.Clear();
             foreach (var cCan in cnpy.lstCanopys)
             {
                 var scanFldr = new RestoreFrom(Path.Combine(cCan.FldrPath, Environment.UserName), "");
-                lbxBkpFldrs_Fill(scanFldr);
+                lbxBkpFldrs_Fill(scanFldr, true);
             }
 
         }
 
-        private void lbxBkpFldrs_Fill(RestoreFrom scanFldr)
+        private void lbxBkpFldrs_Fill(RestoreFrom scanFldr, bool addToList = false)
         {
             var dir = scanFldr.RootFldr + scanFldr.PathFldr;
             if (Directory.Exists(dir))
             {
                 lblPath.Content = scanFldr.PathFldr;
-                lstFldrs.Clear();
-                lbxBkpFldrs.Items.Clear();
+                rootFldr = scanFldr.RootFldr;
+                if (!addToList)
+                {
+                    lstFldrs.Clear();
+                    lbxBkpFldrs.Items.Clear();
+                }
 
                 // Populate with all folders available
                 foreach (string d in Directory.EnumerateDirectories(dir))
@@ -159,7 +167,7 @@ namespace CanopyRestore
                     var fn = Path.GetFileNameWithoutExtension(file);
 
                     var i = fn.IndexOf("]-");
-                    if (fn.Substring(0, 1) == "[" && i <= 4)
+                    if (fn.Substring(0, 1) == "[" && i >= 0 && i <= 4)
                         fn = fn.Substring(i + 2);
 
                     var srch = lstFldrs.Where(x => x.FileName == fn).FirstOrDefault();
@@ -220,6 +228,8 @@ namespace CanopyRestore
             {
                 cFile = lblPath.Content.ToString();
             }
+            if (!p.StartsWith("["))
+                return;
             p = String.Format("{0}:{1}", p.Substring(1, 1), p.Substring(3));
             if (p.Length == 2)
                 p = p + @"\";
@@ -232,7 +242,7 @@ namespace CanopyRestore
             {
                 foreach (var file in lstFldrs[cIndex].Choices)
                 {
-                    if (file.Key.CompareTo(restDate) < 0)
+                    if (file.Key.CompareTo(restDate + "-9999") < 0)
                       orgFileDate = file.Value;
                 }
             }
@@ -244,6 +254,8 @@ namespace CanopyRestore
             // Restore single file
             if (bFlag && optNewFile.IsChecked == true)
             {
+                if (orgFileDate == "")
+                    return;
                 var newFile = String.Format("{0}-[Restored-to-{1}]{2}",
                     Path.GetFileNameWithoutExtension(cFile), restDate, Path.GetExtension(cFile));
                             var pathNewFile = Path.Combine(p, newFile);
@@ -256,7 +268,7 @@ namespace CanopyRestore
 
             else if (optNewFile.IsChecked == true)
             {
-                var renamedFile = String.Format("{0}{1}", lstFldrs[0].RootFldr, cFile);
+                var renamedFile = String.Format("{0}{1}", rootFldr, cFile);
                 var rootFrom = String.Format("{0}-[Restored-to-{1}]{2}",
                     p, restDate, Path.GetExtension(cFile));
                 RestoreFolder(renamedFile, rootFrom, restDate);
@@ -284,7 +296,7 @@ namespace CanopyRestore
                 if (String.Compare(toDate, dt.Substring(0, 8)) > 0)
                 {
                     var n = Path.GetFileNameWithoutExtension(f);
-                    if (n.Substring(0, 1) == "[" && n.IndexOf("]-") < 5)
+                    if (n.Substring(0, 1) == "[" && n.IndexOf("]-") >= 0 && n.IndexOf("]-") < 5)
                         n = n.Substring(n.IndexOf("]-") + 2);
 
                     if (l.ContainsKey(n))

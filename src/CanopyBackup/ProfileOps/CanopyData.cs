@@ -77,7 +77,7 @@ namespace CanopyRestore
         public static Dictionary<ExpiryPeriod, string> ExpiryTimes = new Dictionary<ExpiryPeriod, string>()
         {
             { ExpiryPeriod.All,     ""     },
-            { ExpiryPeriod.Week2,  "D7"   },
+            { ExpiryPeriod.Week2,  "D14"  },
             { ExpiryPeriod.Month,   "M1"   },
             { ExpiryPeriod.Quarter, "M3"   },
             { ExpiryPeriod.HalfYear,"M6"   },

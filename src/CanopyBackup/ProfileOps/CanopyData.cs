@@ -167,9 +167,9 @@ namespace CanopyRestore
                 cmbKeepPeriod.Name = "cmbKeepPeriod";
                 cmbKeepPeriod.Width = 80;
                 cmbKeepPeriod.Margin = tbLeftMarg;
-                foreach (string fruit in Enum.GetNames(typeof(TimePeriod)))
+                foreach (string periodName in Enum.GetNames(typeof(TimePeriod)))
                 {
-                    cmbKeepPeriod.Items.Add(fruit);
+                    cmbKeepPeriod.Items.Add(periodName);
                 }
                 cmbKeepPeriod.SelectedItem = GetTimeFrame().ToString();
                 cmbKeepPeriod.IsEnabled = !Active;
@@ -179,21 +179,21 @@ namespace CanopyRestore
                 ddnExpireAfter.Name = "ddnExpireAfter";
                 ddnExpireAfter.Width = 80;
                 ddnExpireAfter.Margin = tbLeftMarg;
-                foreach (string fruit in Enum.GetNames(typeof(ExpiryPeriod)))
+                foreach (string periodName in Enum.GetNames(typeof(ExpiryPeriod)))
                 {
-                    ddnExpireAfter.Items.Add(fruit);
+                    ddnExpireAfter.Items.Add(periodName);
                 }
                 ddnExpireAfter.SelectedItem = GetExpiryPeriod(RetentionPeriod).ToString();
                 ddnExpireAfter.IsEnabled = !Active;
                 ddnExpireAfter.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(ddnExpireAfter_SelectionChanged);
 
                 cbxKeepLast = new System.Windows.Controls.CheckBox();
-                cbxKeepLast.Name = "cbxAlwaysCheck";
+                cbxKeepLast.Name = "cbxKeepLast";
                 cbxKeepLast.Width = 15;
                 cbxKeepLast.Margin = new Thickness(5,4,0,0);
                 cbxKeepLast.IsChecked = KeepLast;
                 cbxKeepLast.IsEnabled = !Active;
-                cbxKeepLast.Click += new System.Windows.RoutedEventHandler(cbxExpireAll_Clicked);
+                cbxKeepLast.Click += new System.Windows.RoutedEventHandler(cbxKeepLast_Clicked);
 
                 bkpFldrDetails = new StackPanel();
                 bkpFldrDetails.Name = "bkpFldrDetails";
@@ -214,12 +214,12 @@ namespace CanopyRestore
             private void cbxAlwaysCheck_Clicked(object sender, System.Windows.RoutedEventArgs e)
             {
 
-                bool bnum = (bool)((System.Windows.Controls.CheckBox)sender).IsChecked;
-                this.Active = bnum;
-                tbxKeepGens.IsEnabled = !bnum;
-                cmbKeepPeriod.IsEnabled = !bnum;
-                ddnExpireAfter.IsEnabled = !bnum;
-                cbxKeepLast.IsEnabled = !bnum;
+                bool isActive = (bool)((System.Windows.Controls.CheckBox)sender).IsChecked;
+                this.Active = isActive;
+                tbxKeepGens.IsEnabled = !isActive;
+                cmbKeepPeriod.IsEnabled = !isActive;
+                ddnExpireAfter.IsEnabled = !isActive;
+                cbxKeepLast.IsEnabled = !isActive;
             }
 
             private void txtLocn_MouseDoubleClick(object sender, MouseButtonEventArgs e)
@@ -247,12 +247,12 @@ namespace CanopyRestore
 
             private void ddnExpireAfter_SelectionChanged(object sender, System.Windows.RoutedEventArgs e)
             {
-                string strKeepInPeriod = ((System.Windows.Controls.ComboBox)sender).SelectedItem.ToString();
-                ExpiryPeriod expiryTime = (ExpiryPeriod)Enum.Parse(typeof(ExpiryPeriod), strKeepInPeriod);
+                string strExpiryPeriod = ((System.Windows.Controls.ComboBox)sender).SelectedItem.ToString();
+                ExpiryPeriod expiryTime = (ExpiryPeriod)Enum.Parse(typeof(ExpiryPeriod), strExpiryPeriod);
                 RetentionPeriod = CanopyData.ExpiryTimes[expiryTime];
             }
 
-            private void cbxExpireAll_Clicked(object sender, System.Windows.RoutedEventArgs e)
+            private void cbxKeepLast_Clicked(object sender, System.Windows.RoutedEventArgs e)
             {
                 this.KeepLast = (bool)((System.Windows.Controls.CheckBox)sender).IsChecked;
             }
@@ -310,7 +310,7 @@ namespace CanopyRestore
                 cbxRemovableDrive.Name = "cbxRemovable";
                 cbxRemovableDrive.Margin = new Thickness(0, 0, 5, 0);
                 cbxRemovableDrive.IsChecked = _IsRemovableDrive;
-                cbxRemovableDrive.Click += new System.Windows.RoutedEventHandler(cbxclkd);
+                cbxRemovableDrive.Click += new System.Windows.RoutedEventHandler(cbxRemovableDrive_Clicked);
                 _dspyCanopyFldr.Children.Add(cbxRemovableDrive);
             }
             public StackPanel ForDisplay()
@@ -325,7 +325,7 @@ namespace CanopyRestore
                 }
             }
 
-            private void cbxclkd(object sender, System.Windows.RoutedEventArgs e)
+            private void cbxRemovableDrive_Clicked(object sender, System.Windows.RoutedEventArgs e)
             {
                 this._IsRemovableDrive = (bool)((System.Windows.Controls.CheckBox)sender).IsChecked;
             }
@@ -370,24 +370,23 @@ namespace CanopyRestore
         public string BuildDestName(BackupFldr bkpfldr, string fromName)
         {
             string retval = "";
-            BackupFldr bfrom = bkpfldr;
-            if (bfrom.FldrPath != null)
+            if (bkpfldr.FldrPath != null)
             {
                 retval = Path.Combine(LocnCanopy, Environment.UserName, "{" + Environment.MachineName + "}");
                 retval = Path.Combine(retval, "[" + fromName.Substring(0, 1) + "]");
 
-                if (bfrom.KeepInPeriod.Equals(""))
+                if (bkpfldr.KeepInPeriod.Equals(""))
                 {
                     retval = Path.Combine(retval, fromName.Substring(3));
                 }
                 else
                 {
                     retval = Path.Combine(retval, Path.GetDirectoryName(fromName).Substring(3));
-                    retval = Path.Combine(retval, "[" + bfrom.KeepInPeriod + "]-" + Path.GetFileName(fromName));
+                    retval = Path.Combine(retval, "[" + bkpfldr.KeepInPeriod + "]-" + Path.GetFileName(fromName));
                 }
 
                 retval += File.GetLastWriteTime(fromName).ToString(fmtDateTimeStamp);
-                retval += (bfrom.RetentionPeriod.Equals("") ? "" : "^" +(bfrom.KeepLast ? "k": "x") + bfrom.RetentionPeriod);
+                retval += (bkpfldr.RetentionPeriod.Equals("") ? "" : "^" +(bkpfldr.KeepLast ? "k": "x") + bkpfldr.RetentionPeriod);
             }
             return retval;
         }//end BuildDestName
@@ -419,7 +418,7 @@ namespace CanopyRestore
             foreach(var item in deserializedObject)
             {
                 var csItem = (KeyValuePair<string, dynamic>)item;
-                switch ((string)csItem.Key)
+                switch (csItem.Key)
                 {
                     case "DfltKeepGenerations":
                         int.TryParse(csItem.Value.ToString(), out dfltKeepGenerations);

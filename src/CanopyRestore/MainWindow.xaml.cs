@@ -116,10 +116,10 @@ namespace CanopyRestore
 
         private void lbxBkpFldrs_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var cBox = lbxBkpFldrs.SelectedIndex;
-            if (cBox >= 0)
+            var cIndex = lbxBkpFldrs.SelectedIndex;
+            if (cIndex >= 0)
             {
-                var scanFldr = new RestoreFrom(lstFldrs[cBox].RootFldr, lstFldrs[cBox].PathFldr);
+                var scanFldr = new RestoreFrom(lstFldrs[cIndex].RootFldr, lstFldrs[cIndex].PathFldr);
 
                 lbxBkpFldrs_Fill(scanFldr);
             }
@@ -208,7 +208,7 @@ namespace CanopyRestore
 
         private void btnRestore_Click(object sender, RoutedEventArgs e)
         {
-            var bFlag = false;
+            var isFile = false;
             var cIndex = lbxBkpFldrs.SelectedIndex;
             var p = lblPath.Content.ToString();
             p = p.Substring(p.IndexOf("\\[") + 1);
@@ -216,7 +216,7 @@ namespace CanopyRestore
             if (cIndex >= 0)
             {
                 cFile = lbxBkpFldrs.SelectedItem.ToString();
-                bFlag = (@"\" != cFile.Substring(0, 1));
+                isFile = (@"\" != cFile.Substring(0, 1));
                 if (cFile.Substring(0, 1) == @"\")
                 {
                     cFile = lstFldrs[cIndex].PathFldr;
@@ -238,7 +238,7 @@ namespace CanopyRestore
             var restDate = restoreTo.ToString("yyyyMMdd");
 
             var orgFileDate = "";
-            if (bFlag && cIndex >= 0)
+            if (isFile && cIndex >= 0)
             {
                 foreach (var file in lstFldrs[cIndex].Choices)
                 {
@@ -252,7 +252,7 @@ namespace CanopyRestore
             }
 
             // Restore single file
-            if (bFlag && optNewFile.IsChecked == true)
+            if (isFile && optNewFile.IsChecked == true)
             {
                 if (orgFileDate == "")
                     return;
@@ -268,10 +268,10 @@ namespace CanopyRestore
 
             else if (optNewFile.IsChecked == true)
             {
-                var renamedFile = String.Format("{0}{1}", rootFldr, cFile);
-                var rootFrom = String.Format("{0}-[Restored-to-{1}]{2}",
+                var bkpFldr = String.Format("{0}{1}", rootFldr, cFile);
+                var newFldr = String.Format("{0}-[Restored-to-{1}]{2}",
                     p, restDate, Path.GetExtension(cFile));
-                RestoreFolder(renamedFile, rootFrom, restDate);
+                RestoreFolder(bkpFldr, newFldr, restDate);
             }
         }
 
@@ -283,8 +283,8 @@ namespace CanopyRestore
 
             foreach (string subDir in Directory.EnumerateDirectories(from))
             {
-                var subFrom = String.Format("{0}{1}", dest, subDir.Substring(from.Length));
-                RestoreFolder(subDir, subFrom, toDate);
+                var subDest = String.Format("{0}{1}", dest, subDir.Substring(from.Length));
+                RestoreFolder(subDir, subDest, toDate);
             }
 
             var l = new SortedList<string, string>();
